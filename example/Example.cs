@@ -1,0 +1,27 @@
+#:project ../src
+#:property Nullable=disable
+using Valravia.PELNELIX.MVCExtensions;
+using Valravia.PELNELIX.NRemedy;
+using Valravia.PELNELIX.NRemedy.MVC;
+
+ARLoginContextPool.Instance["demo"] = new ARLoginContext("localhost", "demo", "demo");
+Base base1 = new Base { UserIdentify = "demo" };
+string line;
+while ((line = Console.ReadLine()) != null)
+{
+    string[] parts = line.Split(' ', 2);
+    base1.GetBMCServer().CreateEntry("Incident", new() { { "Priority", int.Parse(parts[0]) }, { "Summary", parts[1] } });
+}
+int min = int.Parse(args[0]);
+IQueryable<Incident> query = base1.GetARSet<Incident>().Where(i => i.Priority >= min);
+Console.WriteLine(base1.GetQualification(query));
+foreach (Incident incident in (List<Incident>)base1.GetResult<Incident>(query))
+{
+    Console.WriteLine(incident.Summary);
+}
+
+public class Incident : ARBaseForm
+{
+    public int Priority { get; set; }
+    public string Summary { get; set; }
+}
