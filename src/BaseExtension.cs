@@ -2,7 +2,6 @@ using BMC.ARSystem;
 using Valravia.PELNELIX.MVCExtensions;
 using Valravia.PELNELIX.NRemedy;
 using Valravia.PELNELIX.NRemedy.Linq;
-using Valravia.PELNELIX.NRemedy.MVC;
 using System.Linq;
 
 namespace Valravia.PELNELIX.NRemedy.MVC
@@ -26,8 +25,7 @@ namespace Valravia.PELNELIX.NRemedy.MVC
             // The proxy keeps the pooled login context, so every call made through it acts as the
             // signed-in user rather than as a shared account.
             ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(base1.UserIdentify);
-            ARProxy<T> schema = new ARProxy<T>(arLogin);
-            return schema;
+            return new ARProxy<T>(arLogin);
         }
         #endregion
 
@@ -39,8 +37,7 @@ namespace Valravia.PELNELIX.NRemedy.MVC
         /// <returns>Return the ARLoginContext</returns>
         public static ARLoginContext GetARLoginContext(this Base base1)
         {
-            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(base1.UserIdentify);
-            return arLogin;
+            return ARLoginContextPool.Instance.GetLoginContext(base1.UserIdentify);
         }
         #endregion
 
@@ -84,8 +81,7 @@ namespace Valravia.PELNELIX.NRemedy.MVC
             // No login context is fetched here, so the returned set is unbound to any user
             // session; it only collects query expressions for GetResult, GetTranslateResult or
             // GetQualification to run later.
-            ARSet<T> arSet = new ARSet<T>();
-            return arSet;
+            return new ARSet<T>();
         }
         #endregion
         /// <summary>
