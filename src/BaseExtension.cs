@@ -20,11 +20,11 @@ namespace Valravia.PELNELIX.NRemedy.MVC
         /// <typeparam name="T">The form name</typeparam>
         /// <param name="base">Current controller</param>
         /// <returns>Return the ARProxy</returns>
-        public static ARProxy<T> GetARProxy<T>(this Base base1) where T : ARBaseForm
+        public static ARProxy<T> GetARProxy<T>(this Base @base) where T : ARBaseForm
         {
             // The proxy keeps the pooled login context, so every call made through it acts as the
             // signed-in user rather than as a shared account.
-            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(base1.UserIdentify);
+            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(@base.UserIdentify);
             return new ARProxy<T>(arLogin);
         }
         #endregion
@@ -35,9 +35,9 @@ namespace Valravia.PELNELIX.NRemedy.MVC
         /// </summary>
         /// <param name="base">Current controller</param>
         /// <returns>Return the ARLoginContext</returns>
-        public static ARLoginContext GetARLoginContext(this Base base1)
+        public static ARLoginContext GetARLoginContext(this Base @base)
         {
-            return ARLoginContextPool.Instance.GetLoginContext(base1.UserIdentify);
+            return ARLoginContextPool.Instance.GetLoginContext(@base.UserIdentify);
         }
         #endregion
 
@@ -47,9 +47,9 @@ namespace Valravia.PELNELIX.NRemedy.MVC
         /// </summary>
         /// <param name="base">Current controller</param>
         /// <returns>Return the ARServer</returns>
-        public static IARServer GetARServer(this Base base1)
+        public static IARServer GetARServer(this Base @base)
         {
-            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(base1.UserIdentify);
+            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(@base.UserIdentify);
             return arLogin.ServerInstance;
         }
         #endregion
@@ -60,9 +60,9 @@ namespace Valravia.PELNELIX.NRemedy.MVC
         /// </summary>
         /// <param name="base">Current controller</param>
         /// <returns>Return the BMC.ARSystem.Server</returns>
-        public static Server GetBMCServer(this Base base1)
+        public static Server GetBMCServer(this Base @base)
         {
-            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(base1.UserIdentify);
+            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(@base.UserIdentify);
             // BMCServer exposes the raw BMC.ARSystem.Server behind the wrapper, for calls the
             // IARServer wrapper does not offer.
             return arLogin.ServerInstance.BMCServer;
@@ -76,7 +76,7 @@ namespace Valravia.PELNELIX.NRemedy.MVC
         /// <typeparam name="T">The form name</typeparam>
         /// <param name="base">Current controller</param>
         /// <returns>Return an empty ARSet</returns>
-        public static ARSet<T> GetARSet<T>(this Base base1) where T : ARBaseForm
+        public static ARSet<T> GetARSet<T>(this Base @base) where T : ARBaseForm
         {
             // No login context is fetched here, so the returned set is unbound to any user
             // session; it only collects query expressions for GetResult, GetTranslateResult or
@@ -91,17 +91,17 @@ namespace Valravia.PELNELIX.NRemedy.MVC
         /// <param name="base">Intrans the instant of Base</param>
         /// <param name="entry">Intrans the compile result from linq to ar</param>
         /// <returns>Results</returns>
-        public static object GetResult<T>(this Base base1, IQueryable entry) where T : ARBaseForm
+        public static object GetResult<T>(this Base @base, IQueryable entry) where T : ARBaseForm
         {
-            // The expression is run under the login context looked up from base1.UserIdentify, so
+            // The expression is run under the login context looked up from @base.UserIdentify, so
             // each user's query runs on that user's own server session.
-            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(base1.UserIdentify);
+            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(@base.UserIdentify);
             return LinqHelper.GetResult<T>(entry, arLogin);
         }
 
-        public static object GetTranslateResult(this Base base1, IQueryable entry)
+        public static object GetTranslateResult(this Base @base, IQueryable entry)
         {
-            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(base1.UserIdentify);
+            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(@base.UserIdentify);
             return LinqHelper.GetTranslateResult(entry, arLogin);
         }
 
@@ -109,9 +109,9 @@ namespace Valravia.PELNELIX.NRemedy.MVC
         /// Returns the qualification text built from the expression, for callers that need the
         /// filter itself rather than its results.
         /// </summary>
-        public static string GetQualification(this Base base1, IQueryable entry)
+        public static string GetQualification(this Base @base, IQueryable entry)
         {
-            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(base1.UserIdentify);
+            ARLoginContext arLogin = ARLoginContextPool.Instance.GetLoginContext(@base.UserIdentify);
             return LinqHelper.GetQualification(entry, arLogin);
         }
     }
